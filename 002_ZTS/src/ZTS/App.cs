@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ZTS
+{
+    public class App : Application
+    {
+    }
+}
