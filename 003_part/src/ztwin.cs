@@ -10,7 +10,7 @@ using System.Collections;
 public class ZTWin: Form
 {
  static     StreamWriter lp   = null;
- static     CDaT         mdat = new CDaT();
+ static     DateTimeHelper mdat = new DateTimeHelper();
  static     CWin         mwin = new CWin();
 
  static     Icon         mico;
@@ -405,7 +405,7 @@ public class ZTWin: Form
   public void ReadPKG()
   {
     CReg myreg   = new CReg(0);
-    CZTS myztsvc = new CZTS();
+    ZtsSync myztsvc = new ZtsSync();
 
     mlvw.Columns.Clear();
     mlvw.Items.Clear();
@@ -436,20 +436,20 @@ public class ZTWin: Form
 
       myztsvc.get_mpkg(false);
 
-      int MaxNum = myztsvc.MPKG.Count;
+      int MaxNum = myztsvc.MatchedPackages.Count;
 
       mlvw.BeginUpdate();
 
       for(int j=0;j<MaxNum;j++)
       {
-        item[0] = myztsvc.MPKG[j].publ;
-        item[1] = myztsvc.MPKG[j].name;
-        item[2] = myztsvc.MPKG[j].vers;
-        item[3] = myztsvc.MPKG[j].icmd;
-        item[4] = myztsvc.MPKG[j].idat;
+        item[0] = myztsvc.MatchedPackages[j].publ;
+        item[1] = myztsvc.MatchedPackages[j].name;
+        item[2] = myztsvc.MatchedPackages[j].vers;
+        item[3] = myztsvc.MatchedPackages[j].InstallCommand;
+        item[4] = myztsvc.MatchedPackages[j].idat;
 
         // A non-negative ipos marks a package as assigned to this device.
-        if(myztsvc.MPKG[j].ipos >= 0)
+        if(myztsvc.MatchedPackages[j].ipos >= 0)
         {
           item[5] = "assigned";
           bass    = true;
@@ -459,13 +459,13 @@ public class ZTWin: Form
           item[5] = "available";
           bass    = false;
         }
-        item[6] = myztsvc.MPKG[j].code.ToString();
+        item[6] = myztsvc.MatchedPackages[j].code.ToString();
 
         list = new ListViewItem(item);
 
         // Codes 0, 1641 and 3010 are treated as a usable install state and shown by assignment.
         // Any other code gets the warning image 4.
-        switch(myztsvc.MPKG[j].code)
+        switch(myztsvc.MatchedPackages[j].code)
         {
           case 0    :
           case 1641 :
@@ -627,7 +627,7 @@ public void FindCMD()
 {
   CDir       mdir = new CDir(lp);
   CReg       myreg   = new CReg(0);
-  CZTS       myztsvc = new CZTS();
+  ZtsSync    myztsvc = new ZtsSync();
   ListViewItem list;
 
   // atmp is reused for every row. When a path is too short to reach a level, that slot keeps its
@@ -658,7 +658,7 @@ public void FindCMD()
       // during the share search.
       bfnd                = true;
 
-      mdir.fnd_file(myztsvc.ndrv + @"\", true);
+      mdir.fnd_file(myztsvc.NetworkDrive + @"\", true);
 
       bfnd                = false;
 
@@ -758,7 +758,7 @@ public void FindCMD()
     }
     else
     {
-     pnl2.Text =  "Could not connect " + myztsvc.ndrv + " " + myztsvc.cerr;
+     pnl2.Text =  "Could not connect " + myztsvc.NetworkDrive + " " + myztsvc.cerr;
     }
   }
   catch(Exception e)
@@ -784,7 +784,7 @@ public void FindCMD()
 
 public void FindPKG()
 {
-  CZTS       myztsvc = new CZTS();
+  ZtsSync    myztsvc = new ZtsSync();
 
   try
   {
@@ -806,7 +806,7 @@ public void FindPKG()
       }
     }
     else
-      pnl2.Text =  "Could not connect " + myztsvc.ndrv + " " + myztsvc.cerr;
+      pnl2.Text =  "Could not connect " + myztsvc.NetworkDrive + " " + myztsvc.cerr;
 
     mtvw.SelectedNode  = npkg;
 
