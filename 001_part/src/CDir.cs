@@ -18,7 +18,7 @@ public class CDir
         { 
             string[] f = Directory.GetFiles(path, name); 
             foreach (string s in f) 
-            sarr.Add(s); 
+            sarr.Add(s[0] + s.Substring(1).Replace('/', '\\')); // Mono lists "<path>/<name>": callers split on '\\'
             if (b) 
             { 
                 f = Directory.GetDirectories(path); 
