@@ -409,6 +409,7 @@ public class TaltaDex
 					}
                  }
                }             
+          }
 		       // Sorting here is only for a stable update order. The file below is written in
 		       // registry enumeration order.
 		       lins.Sort();
@@ -434,7 +435,6 @@ public class TaltaDex
 		          }
 		       }
                lins.Clear();
-          }
           // Only a full scan writes the file and the log. With arguments, lp has never been
           // opened, so nothing may be logged on that path.
           if (w)
@@ -723,10 +723,9 @@ public class TaltaDex
                      rept = creg.get_dval(subk , "trp");
                      typ  = creg.get_dval(subk , "typ");
                      days = "";
-                     // For each bit position i from 0 to 6, a weekday is appended when tday is
-                     // greater than 2^i. Example: tday 5 exceeds 1, 2 and 4, so the weekdays for i
-                     // = 0, 1 and 2 are listed.
-                     for (i = 0; i < 7; i++) if (peri > Math.Pow(2 , i)) days = days + mdat.get_wday(i) + " "; 
+                     // tday is a weekday bit mask (Mo 1, Tu 2, We 4 ... Su 64): a weekday is
+                     // appended when its bit i is set. Example: tday 5 lists Mo and We.
+                     for (i = 0; i < 7; i++) if (peri > 0 && (peri & (1 << i)) != 0) days = days + mdat.get_wday(i) + " "; 
                      resp = HOST + "|" + CReg.sarr[j] + "|" + days + "|" + forw +
                                                            "|" + rept +
                                                            "|" + typ  +
