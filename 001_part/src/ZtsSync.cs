@@ -272,10 +272,10 @@ public class ZtsSync
                }
                }
 
-               // loop down assignment list
+               // loop down assignment list, nz counts the install position (ipos)
+        nz=0;
         for( i=0;i<PackageNames.Count;i++ )
         {
-          nz=0;
           slll=NetworkDrive+@"\cfg\def\"+PackageNames[i]+".ini";
           // keys: publ, name, icmd, vers (package specific options)
           if(File.Exists(slll) )
