@@ -21,11 +21,19 @@ public class Machine : IDisposable
     public readonly string Root, App, Temp, Public, Share, Drive, Wmi;
     public readonly Host Host;
     static readonly string Tests = new Uri(typeof(Machine).Assembly.CodeBase).LocalPath;
+
+    // Mono shares a program's image between AppDomains, and looks for its native libraries in the
+    // folder it was first loaded from: the folders stay until the next run of the tests.
+    static readonly string Runs = Path.Combine(Path.GetTempPath(), "zts-tests");
     readonly AppDomain domain;
+    static Machine()
+    {
+        if (Directory.Exists(Runs)) Directory.Delete(Runs, true);
+    }
 
     public Machine(string host = "ZTHOST")
     {
-        Root = Path.Combine(Path.GetTempPath(), "zts-" + Guid.NewGuid().ToString("N"));
+        Root = Path.Combine(Runs, Guid.NewGuid().ToString("N"));
         App = Dir("app"); Temp = Dir("tmp"); Public = Dir("pub"); Share = Dir("share"); Wmi = Dir("wmi");
         Drive = Path.Combine(Root, "Z:");
         string bin = Path.GetDirectoryName(Tests);
@@ -65,7 +73,6 @@ public class Machine : IDisposable
         Host.Close();
         Environment.CurrentDirectory = Path.GetTempPath();
         AppDomain.Unload(domain);
-        try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 }
 
@@ -102,6 +109,32 @@ public class Host : MarshalByRefObject
     {
         return AppDomain.CurrentDomain.ExecuteAssembly(AppDomain.CurrentDomain.BaseDirectory + exe, args);
     }
+
+    // ---- ZtsSync ----
+
+    ZtsSync sync;
+
+    /// <summary>a new ZtsSync, as its callers make one: "user|password|cerr"</summary>
+    public string Sync()
+    {
+        sync = new ZtsSync();
+        CNet net = (CNet)typeof(ZtsSync).GetField("mnet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sync);
+        return net.user + "|" + net.Password + "|" + sync.cerr;
+    }
+
+    /// <summary>one of its methods: "returned value|cerr"</summary>
+    public string Call(string method, params object[] args)
+    {
+        return typeof(ZtsSync).GetMethod(method).Invoke(sync, args) + "|" + sync.cerr;
+    }
+
+    /// <summary>MatchedPackages, "publ|name|vers|icmd|ipos|code" each</summary>
+    public string[] Packages()
+    {
+        return sync.MatchedPackages.ConvertAll(p => String.Join("|", p.publ, p.name, p.vers, p.InstallCommand, p.ipos, p.code)).ToArray();
+    }
+
+    public string Encrypt(string s) { return new CRYP().encrypt(s); }
 
     // ---- ZTWin ----
 
