@@ -988,9 +988,6 @@ public void SaveINI()
               mlvw.Items[j].SubItems[3].Text = icmd;
               mlvw.Items[j].SubItems[4].Text = line;
               mlvw.Items[j].SubItems[6].Text = code.ToString();
-
-              // Image 4 is set on every matched row, which overrides the images chosen just above.
-              mlvw.Items[j].ImageIndex       = 4;
             }
           }
         }
