@@ -99,6 +99,16 @@ public class Host : MarshalByRefObject
             return k == null ? null : k.GetValue(name);
     }
 
+    /// <summary>deletes a key and its parent, when that is left empty</summary>
+    public void Delete(int hive, string key)
+    {
+        RegistryKey root = new CReg((short)hive).RKEY;
+        root.DeleteSubKeyTree(key, false);
+        string parent = key.Substring(0, key.LastIndexOf('\\'));
+        using (RegistryKey p = root.OpenSubKey(parent))
+            if (p != null && p.SubKeyCount == 0 && p.ValueCount == 0) root.DeleteSubKey(parent);
+    }
+
     public string[] Names(int hive, string key)
     {
         using (RegistryKey k = new CReg((short)hive).RKEY.OpenSubKey(key))
@@ -152,7 +162,7 @@ public class Host : MarshalByRefObject
                 if (f is ZTWin) form = f;
         }
         new Thread(Watch) { IsBackground = true }.Start();
-        for (int i = 0; i < 50 && Do(() => Tree().SelectedNode == null); i++) Thread.Sleep(100);
+        for (int i = 0; i < 50 && Selected != "Packages"; i++) Thread.Sleep(100);
     }
 
     // closes each message box, as a user who reads it and clicks OK, and keeps its caption and text
