@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -31,7 +30,7 @@ public class Machine : IDisposable
         if (Directory.Exists(Runs)) Directory.Delete(Runs, true);
     }
 
-    public Machine(string host = "ZTHOST")
+    public Machine()
     {
         Root = Path.Combine(Runs, Guid.NewGuid().ToString("N"));
         App = Dir("app"); Temp = Dir("tmp"); Public = Dir("pub"); Share = Dir("share"); Wmi = Dir("wmi");
@@ -42,7 +41,7 @@ public class Machine : IDisposable
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Dir("registry"));
         Environment.SetEnvironmentVariable("TEMP", Temp);
         Environment.SetEnvironmentVariable("PUBLIC", Public);
-        Environment.SetEnvironmentVariable("COMPUTERNAME", host);
+        Environment.SetEnvironmentVariable("COMPUTERNAME", "ZTHOST");
         Environment.SetEnvironmentVariable("ZTS_WMI", Wmi);
         Environment.CurrentDirectory = App;
         domain = AppDomain.CreateDomain(Root, null, new AppDomainSetup { ApplicationBase = App + "/" });
@@ -52,12 +51,11 @@ public class Machine : IDisposable
     string Dir(string name) { return Directory.CreateDirectory(Path.Combine(Root, name)).FullName; }
 
     /// <summary>writes a file below the root, creating its folders</summary>
-    public string Write(string path, params string[] lines)
+    public void Write(string path, params string[] lines)
     {
         path = Path.Combine(Root, path);
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllLines(path, lines);
-        return path;
     }
 
     /// <summary>the service settings: the share and the drive of this machine, no password</summary>

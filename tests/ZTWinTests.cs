@@ -24,8 +24,8 @@ public class ZTWinTests
     static void Share(Machine m)
     {
         m.Settings();
-        foreach (string p in new[] { @"acme\tool\1.0", @"acme\tool\1.1", @"beta\viewer\2.1", @"solo\1.0" })
-            m.Write(@"share\pkg\" + p + @"\Install.cmd", "setup.exe /quiet");
+        foreach (string p in new[] { "acme/tool/1.0", "acme/tool/1.1", "beta/viewer/2.1", "solo/1.0" })
+            m.Write("share/pkg/" + p + "/Install.cmd", "setup.exe /quiet");
         Package(m, @"acme\tool", "1.0", 0, 0);
         Package(m, @"beta\viewer", "2.1", 0);
     }
@@ -159,7 +159,7 @@ public class ZTWinTests
         using (Machine m = new Machine())
         {
             Share(m);
-            m.Write(@"share\old\acme\tool\1.1\Install.cmd", "setup.exe");
+            m.Write("share/old/acme/tool/1.1/Install.cmd", "setup.exe");
             m.Host.Start();
             m.Host.Tool(1);
             string[] images = m.Host.Rows().Skip(1).Select(r => r.Split('|')[0] + r.Split('|')[1] + r.Split('|')[3]).ToArray();
