@@ -8,18 +8,24 @@ public class ZtsSyncTests
     const string ZTSVC = @"SOFTWARE\Dortavan\ZTSvc";
     const string PKGS = ZTSVC + @"\Packages\";
 
-    // collections Office (names this host) and Lab (does not), packages C for Office, A and B direct
+    // collections Office (names this host) and Lab (names ZTHOST2), packages C for Office, A and B direct
     static void Share(Machine m)
     {
         m.Settings();
-        m.Write(@"share/cfg/Assignment.ini", "<Office>=PkgC", "<Lab>=PkgD", "OTHER=PkgX", "ZTHOST=PkgA, PkgB");
+        m.Write(@"share/cfg/Assignment.ini", "<Office>=PkgC", "<Lab>=PkgD", "ZTHOST2=PkgX", "ZTHOST=PkgA, PkgB");
         m.Write(@"share/cfg/col/Office", "PC7", "ZTHOST");
-        m.Write(@"share/cfg/col/Lab", "OTHER");
+        m.Write(@"share/cfg/col/Lab", "ZTHOST2");
         m.Write(@"share/cfg/def/PkgA.ini", "[PkgA]", "publ=Acme", "name=Tool", @"icmd=Acme\Tool\1.0\Install.cmd", "vers=1.0");
         m.Write(@"share/cfg/def/PkgB.ini", "[PkgB]", "publ=Beta", "name=Viewer", @"icmd=Beta\Viewer\2.1\Install.cmd", "vers=2.1");
         m.Write(@"share/cfg/def/PkgC.ini", "[PkgC]", "publ=Corp", "name=Suite", @"icmd=Corp\Suite\3.0\Install.cmd", "vers=3.0");
         m.Write(@"share/cfg/def/PkgD.ini", "[PkgD]", "publ=Lab", "name=Kit", @"icmd=Lab\Kit\1\Install.cmd", "vers=1");
         m.Write(@"share/pkg/Dortavan/ZTSvc/ztsvc.msi", "msi");
+    }
+
+    static string[] Cells(Machine m)
+    {
+        return File.ReadAllLines(Path.Combine(m.Public, "ztsvc.htm")).Where(l => l.StartsWith("  <td>"))
+                   .Select(l => l.Trim().Replace("<td>", "").Replace("</td>", "")).ToArray();
     }
 
     [Fact]
@@ -28,13 +34,16 @@ public class ZtsSyncTests
         using (Machine m = new Machine())
         {
             Share(m);
+            string ini = Path.Combine(m.Public, "ztsvc.ini");
+            File.WriteAllText(ini, "[Dvořák Player]\npubl=Dvořák\n", Encoding.GetEncoding(1250));
             m.Host.Sync();
             Assert.Equal("0|", m.Host.Call("add_zdrv"));
             Assert.Equal("|", m.Host.Call("get_zasm", true));
 
+            Assert.Equal("[Dvořák Player]\npubl=Dvořák\n", File.ReadAllText(ini, Encoding.GetEncoding(1250)));
             string htm = File.ReadAllText(Path.Combine(m.Public, "ztsvc.htm"));
             Assert.Contains("<head><title>Assignments for Device ZTHOST</title></head>", htm);
-            string[] cells = htm.Split('\n').Where(l => l.StartsWith("  <td>")).Select(l => l.Trim().Replace("<td>", "").Replace("</td>", "")).ToArray();
+            string[] cells = Cells(m);
             Assert.Equal(new[] { "Office", "PkgC", "Corp", "Suite", @"Corp\Suite\3.0\Install.cmd", "3.0",
                                  "direct", "PkgA", "Acme", "Tool", @"Acme\Tool\1.0\Install.cmd", "1.0",
                                  "direct", "PkgB", "Beta", "Viewer", @"Beta\Viewer\2.1\Install.cmd", "2.1" }, cells);
@@ -48,6 +57,11 @@ public class ZtsSyncTests
             Assert.Equal(1, m.Host.Get(0, ZTSVC + @"\Update", "bupd"));
             Assert.NotNull(m.Host.Get(0, ZTSVC + @"\Update", "TimeMSI"));
             Assert.True(File.Exists(Path.Combine(m.App, "czts.log")));
+
+            // the service's next run, after Office's line is gone
+            m.Write(@"share/cfg/Assignment.ini", "ZTHOST=PkgA, PkgB");
+            m.Host.Call("get_zasm", true);
+            Assert.Equal(cells.Skip(6), Cells(m));
         }
     }
 

@@ -126,7 +126,7 @@ public class ZtsSync
                   while( (sln=sr.ReadLine())!=null)
                   {
                     if( sln.Length>0 )
-                     if( sln.IndexOf(HOST)>=0 )
+                     if( String.Compare(sln.Trim(),HOST)==0 )
                         ACOL.Add(stmp);
                   }
                }
@@ -150,6 +150,7 @@ public class ZtsSync
      DateTime msid;
      DateTime mexe;
      List<String> ainf=new List<string>();
+     List<Int32>  anam=new List<Int32>();
      String[] sdir=new String[32];
      String[] sarr=new String[32];
      String sibl="";
@@ -243,7 +244,7 @@ public class ZtsSync
                      }
                    }
                    if( sibl.Length>0 )
-                   if( sibl.IndexOf(HOST)>=0 || pu )
+                   if( String.Compare(sibl.Split('=')[0].Trim(),HOST)==0 || pu )
                    {
                      j=sibl.IndexOf('=');
                      sibl=sibl.Substring(j=j+1);
@@ -260,8 +261,7 @@ public class ZtsSync
                          if( px )
                          {
                            PackageNames.Add(sarr[j]);
-                           if( pu )
-                           icol.Add(nt);
+                           icol.Add(pu ? nt : -1);
                          }
                        }
 
@@ -307,6 +307,7 @@ public class ZtsSync
                         p.InstallCommand=scmd;
                         p.vers=sver;
                         Assignments.Add(p);
+                        anam.Add(i);
                         // write package keys, if vers changes set code for reinstall
                         sdir[0]=RKEY;
                         sdir[1]=@"\Packages\";
@@ -360,12 +361,12 @@ public class ZtsSync
           for( nz=0;nz<Assignments.Count;nz++ )
           {
              // "Collection|Package|Publisher|Name|Script|Version"
-             if( nz<icol.Count )
-               sibl=ACOL[icol[nz]];
+             if( icol[anam[nz]]>=0 )
+               sibl=ACOL[icol[anam[nz]]];
              else
                sibl="direct";
 
-             sibl=sibl+"|"+PackageNames[nz]+"|"+Assignments[nz].publ+"|"+Assignments[nz].name+
+             sibl=sibl+"|"+PackageNames[anam[nz]]+"|"+Assignments[nz].publ+"|"+Assignments[nz].name+
                   "|"+Assignments[nz].InstallCommand+"|"+Assignments[nz].vers;
 
              sHTM.tab_row(sibl,0);
@@ -377,12 +378,13 @@ public class ZtsSync
          PackageNames.Clear();
          MatchedPackages.Clear();
          Assignments.Clear();
+         icol.Clear();
 
         // ztsvc.ini for the service
         slll=PUBL+@"\ztsvc.ini";
         if(File.Exists(slll) )
         {
-         using(StreamReader sr=new StreamReader(slll))
+         using(StreamReader sr=new StreamReader(slll,System.Text.Encoding.GetEncoding(1250)))
          {
          while( (sibl=sr.ReadLine())!=null)
          {
@@ -391,7 +393,7 @@ public class ZtsSync
          }
         }
        
-        using (StreamWriter lx=new StreamWriter(slll))
+        using (StreamWriter lx=new StreamWriter(slll,false,System.Text.Encoding.GetEncoding(1250)))
         {
                for( nz=0;nz<ainf.Count;nz++ )
                   lx.WriteLine(ainf[nz]);
@@ -520,7 +522,7 @@ public class ZtsSync
                         p.sign=spub+"\\"+spac;
 
                         pu=true;
-                        for( i=0;pu && i<nz;i++ )
+                        for( i=0;pu && i<MatchedPackages.Count;i++ )
                           if( String.Compare(p.sign,MatchedPackages[i].sign)==0 )
                             pu=false;
 

@@ -96,7 +96,7 @@ public class CZnt {
             using (StreamReader sr = new StreamReader(spth)) {
                 while ((sbuf = sr.ReadLine()) != null) {
 
-                    if ((sbuf.Length > 0) && (sbuf.IndexOf(HOST) >= 0))
+                    if ((sbuf.Length > 0) && (String.Compare(sbuf.Trim(), HOST) == 0))
                         acol.Add(scol);
                 }
             }
@@ -189,7 +189,7 @@ public class CZnt {
                             }
                         }
 
-                        if (((sbuf.Length > 0) && (sbuf.IndexOf(HOST) >= 0)) || bcol) {
+                        if (((sbuf.Length > 0) && (String.Compare(sbuf.Split('=')[0].Trim(), HOST) == 0)) || bcol) {
 
                             i = sbuf.IndexOf('=');
                             sbuf = sbuf.Substring(i += 1);
@@ -298,17 +298,18 @@ public class CZnt {
 
             arra.Clear();
             arrb.Clear();
+            apkg.Clear();
 
             spath = PUBL + @"\ztsvc.ini";
 
             if (File.Exists(spath)) {
-                using (StreamReader sr = new StreamReader(spath)) {
+                using (StreamReader sr = new StreamReader(spath, System.Text.Encoding.GetEncoding(1250))) {
                     while ((sbuf = sr.ReadLine()) != null)
                         arrb.Add(sbuf);
                 }
             }
 
-            using (StreamWriter sw = new StreamWriter(spath)) {
+            using (StreamWriter sw = new StreamWriter(spath, false, System.Text.Encoding.GetEncoding(1250))) {
 
                 for (k = 0; k < arrb.Count; k++)
                     sw.WriteLine(arrb[k]);
@@ -422,7 +423,7 @@ public class CZnt {
                                     skey = scoa[0] + "\\" + scoa[1];
 
                                     bvar = true;
-                                    for (k = 0; bvar && (k < kcnt); k++)
+                                    for (k = 0; bvar && (k < mpkg.Count); k++)
                                         if (String.Compare(skey, mpkg[k].sign) == 0)
                                             bvar = false;
 
