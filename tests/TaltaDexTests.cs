@@ -17,7 +17,7 @@ public class TaltaDexTests
             m.Write(@"wmi/Win32_NTLogEvent.dat", "Logfile|EventType|Message",
                     "System|1|Disk \"C:\" failed\tbadly", "System|1|Disk \"C:\" failed\tbadly", "System|2|a warning");
             m.Write(@"wmi/Win32_ComputerSystem.dat", "Name|TotalPhysicalMemory", "ZTHOST|8482025472");
-            m.Write(@"wmi/Win32_QuickFixEngineering.dat", "HotFixId|Description|InstalledOn", "KB500|Security Update|7/8/2009");
+            m.Write(@"wmi/Win32_QuickFixEngineering.dat", "HotFixId|Description|InstalledOn", "KB100|Update|", "KB500|Security Update|7/8/2009");
             m.Write(@"wmi/Win32_Service.dat", "Name|DisplayName|State", "ztsvc|ZTS Service|Running", "spooler|Print Spooler|Stopped");
             m.Write(@"wmi/Win32_OptionalFeature.dat", "Name|InstallState", "NetFx3|1", "Telnet|2");
             m.Host.Set(0, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\App1", "DisplayName", "App One");
@@ -25,8 +25,9 @@ public class TaltaDexTests
             m.Host.Set(0, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\KB1", "DisplayName", "Fix (KB1)");
             m.Host.Set(0, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Print\Printers\P1", "Name", "Laser");
             m.Host.Set(0, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Print\Printers\P1", "Port", "LPT1:");
-            m.Host.Set(0, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\S-1-5-21", "ProfileImagePath", @"C:\Users\bob");
+            m.Host.Set(0, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\S-1-5-21-1004336348-1177238915-682003330-1001", "ProfileImagePath", @"C:\Users\bob");
             m.Host.Set(0, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\S-1-5-18", "ProfileImagePath", @"C:\Windows\system32");
+            m.Host.Set(0, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\S-1-5-19", "ProfileImagePath", @"%systemroot%\ServiceProfiles\LocalService");
 
             Assert.Equal(0, m.Host.Run("taltadex.exe"));
 

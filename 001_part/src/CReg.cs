@@ -151,7 +151,7 @@ public class CReg
         { 
             RegistryKey SKEY = RKEY.CreateSubKey(skey);
             if (SKEY == null) return; 
-            SKEY.SetValue(rvar, dwrd, RegistryValueKind.DWord);
+            SKEY.SetValue(rvar, unchecked((int)dwrd), RegistryValueKind.DWord);
         } 
         catch (Exception e) 
         { 

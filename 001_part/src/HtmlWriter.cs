@@ -17,11 +17,11 @@ public class HtmlWriter
         StreamWriter fp = new StreamWriter("base.css"); 
         try 
         { 
-            fp.WriteLine("// base.css");     
+            fp.WriteLine("/* base.css */");     
             fp.WriteLine();
             fp.WriteLine("body {color:#000000; font-family:Verdana, Arial, Helvetica; font-size: 80%;}");
             fp.WriteLine(" .h2 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:200%; padding-top:20px; padding-bottom:20px;}");            
-            fp.WriteLine(" .h3 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:15%; padding-top:10px; padding-bottom:10px;}");            
+            fp.WriteLine(" .h3 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:150%; padding-top:10px; padding-bottom:10px;}");            
             fp.WriteLine(" .h4 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:120%; padding-top:10px; padding-bottom:10px;}");            
             fp.WriteLine("  th {color:#000000; font-family:Verdana, Arial, Helvetica; font-size: 60%;}");
             fp.WriteLine("  td {color:#000000; font-family:Verdana, Arial, Helvetica; font-size: 60%;}");
@@ -158,13 +158,13 @@ public class HtmlWriter
             switch (i) 
             { 
                 case 2: 
-                    Writer.WriteLine("<a name='#{0}'></a><div class='h2'>{1}</div>", l, s); 
+                    Writer.WriteLine("<a name='{0}'></a><div class='h2'>{1}</div>", l, s); 
                     break; 
                 case 3: 
-                    Writer.WriteLine("<a name='#{0}'></a><div class='h3'>{1}</div>", l, s); 
+                    Writer.WriteLine("<a name='{0}'></a><div class='h3'>{1}</div>", l, s); 
                     break; 
                 case 4: 
-                    Writer.WriteLine("<a name='#{0}'></a><div class='h4'>{1}</div>", l, s); 
+                    Writer.WriteLine("<a name='{0}'></a><div class='h4'>{1}</div>", l, s); 
                     break; 
             } 
             Writer.WriteLine(""); 

@@ -482,9 +482,9 @@ public class TaltaDex
               fp.WriteLine(TABS[t])    ;    fp.Flush();      // Header
               foreach(ManagementObject qobj in WMI.Get()) 
               {
-                 // Throws if InstalledOn is null. The catch then ends the whole QuickFix file
-                 // early.
-                 resi = (string)qobj["InstalledOn"];
+                 // A missing InstalledOn reads as empty, so the length test below skips only
+                 // that entry.
+                 resi = (string)qobj["InstalledOn"] ?? "";
                  q = resi.Split(sep);
                  // Turns an M/D/YYYY date into YYYY.MM.DD so that text order is date order.
                  // Example: 7/8/2009 becomes 2009.07.08. A value that does not split into three
@@ -609,10 +609,10 @@ public class TaltaDex
                {
                      subk = hkey  + "\\" +  CReg.sarr[i];
                      resp = creg.get_sval(subk , "ProfileImagePath");    
-                     // Profiles whose image path contains \WINDOWS or \Windows (service and system
-                     // accounts) are excluded. k counts only the profiles that are kept, so Idx
-                     // has no gaps.
-                     if (subk.Length > 8 && !(resp.Contains("\\WINDOWS")) && !(resp.Contains("\\Windows"))) lins.Add(HOST + "|" + k++ + "|" + resp.Replace('\\' , '/'));
+                     // The built-in system accounts (SIDs of 8 characters, S-1-5-18 to S-1-5-20)
+                     // and profiles whose image path contains \WINDOWS or \Windows are excluded.
+                     // k counts only the profiles that are kept, so Idx has no gaps.
+                     if (CReg.sarr[i].Length > 8 && !(resp.Contains("\\WINDOWS")) && !(resp.Contains("\\Windows"))) lins.Add(HOST + "|" + k++ + "|" + resp.Replace('\\' , '/'));
                }
                CReg.sarr.Clear();
                lins.Sort();
@@ -961,7 +961,7 @@ public class TaltaDex
                 fto = dirf + "SWInst.log";
                 if (File.Exists(fon)) File.Copy(fon , fto , true);
                lp.WriteLine("{0} {1} Copy DAT OK ...",mdat.get_date(0),mdat.get_time(2));    lp.Flush();
-                // Reached only after all copies have succeeded. An exception above skips it.
+                // Reached after all copies have succeeded; a failed copy disconnects in the catch.
                 czts.del_zdrv();
             }
             else
@@ -970,6 +970,7 @@ public class TaltaDex
          catch (Exception ex)
          {
             lp.WriteLine("{0} {1} {2} Copy DAT failed ...",mdat.get_date(0),mdat.get_time(2),ex.Message);  lp.Flush();
+            czts.del_zdrv();
          }
     }          
 }
