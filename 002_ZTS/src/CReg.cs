@@ -159,7 +159,7 @@ public class CReg
     {   try
         {   RegistryKey SKEY = RKEY.CreateSubKey(skey);  
             if (SKEY == null) return;
-            SKEY.SetValue(rvar, dwrd, RegistryValueKind.DWord);
+            SKEY.SetValue(rvar, unchecked((int)dwrd), RegistryValueKind.DWord);
         }
         catch (Exception e) { serr = "CReg::set_dval () " + skey + " " + rvar + " " + dwrd + " " + e.Message; }
     }

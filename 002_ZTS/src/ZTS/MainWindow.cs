@@ -95,6 +95,7 @@ namespace ZTS
               }
               else cusr.IsChecked = true;
                 
+              tdmo.IsChecked = tdtu.IsChecked = tdwe.IsChecked = tdth.IsChecked = tdfr.IsChecked = tdsa.IsChecked = tdso.IsChecked = false;
               if (skay > 0)
               {     if ((skay &  1) > 0) tdmo.IsChecked = true;
                     if ((skay &  2) > 0) tdtu.IsChecked = true;
@@ -118,6 +119,7 @@ namespace ZTS
             try
             { j++;
               if (j >= n) j = 0;
+              Read_ZTasks();                                      // the task's weekdays too
               if (j <  n)
               { tsks.Text  = "ZTask (" + (j + 1).ToString() + " from " + n.ToString() + ")";
                 skey       = RTSK + "\\" + CReg.sarr[j];
@@ -202,7 +204,8 @@ namespace ZTS
                      else                        creg.set_dval(RKEY, "lock", 0);
                      if (mprc.Text.Length > 0) creg.set_dval(RKEY, "tprc", (uint)Convert.ToInt32(mprc.Text));  
                      else                      creg.set_dval(RKEY, "tprc", 0);
-                     if (timr.Text.Length > 0)
+                     if (timi.Text.Length > 0 && !timi.Text.Contains("Maximum Install Time")) creg.set_dval(RKEY, "tmax", (uint)Convert.ToInt32(timi.Text));
+                     if (timr.Text.Length > 0 && !timr.Text.Contains("Reboot/Shutdown Time"))
                      { s = timr.Text.Split(':');
                        if (s.Length == 2)
                        {   th = Convert.ToInt32(s[0]);
