@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -100,10 +101,11 @@ public class ZTWinTests
         {
             m.Write(@"wmi/Win32_Service.dat", "Name|DisplayName|State", "ztsvc|ZTS Service|Running");
             m.Host.Run("taltadex.exe");
+            foreach (string f in new[] { "A1", "A2", "A3", "A4", "A5" }) m.Write("app/" + f + ".dat", "Host|Data");
             m.Host.Start();
             string[] inv = m.Host.Nodes().Where(n => n.StartsWith(@"ZTSvc\Inventory\")).Select(n => n.Substring(16)).OrderBy(n => n).ToArray();
-            Assert.Equal(new[] { "Environment.dat", "EventLog.dat", "Hardware.dat", "Network.dat", "Printers.dat", "Processes.dat",
-                                 "QuickFix.dat", "Services.dat", "Software.dat", "Users.dat", "Windows.dat", "ZTasks.dat" }, inv);
+            Assert.Equal(new[] { "A1.dat", "A2.dat", "A3.dat", "A4.dat", "A5.dat", "Environment.dat", "EventLog.dat", "Hardware.dat", "Network.dat",
+                                 "Printers.dat", "Processes.dat", "QuickFix.dat", "Services.dat", "Software.dat", "Users.dat", "Windows.dat", "ZTasks.dat" }, inv);
             m.Host.Node("Services.dat");
             Assert.Equal(new[] { "Host|Status|ServiceName|DisplayName", "5|ZTHOST|Running|ztsvc|ZTS Service" }, m.Host.Rows());
             m.Host.Node("Inventory");
@@ -178,15 +180,17 @@ public class ZTWinTests
         using (Machine m = new Machine())
         {
             Share(m);
+            m.Write("share/pkg/müller/tool/1.0/Install.cmd", "setup.exe /quiet");
             m.Host.Start();
             m.Host.Tool(1);
-            m.Host.Row(2);                                       // AOB solo: 2 -> 3
+            m.Host.Row(4);                                       // müller tool: 2 -> 3
             m.Host.Tool(2);
             Wait(() => !m.Host.Running);
-            string[] ini = File.ReadAllLines(Path.Combine(m.Public, "ztsvc.ini"));
-            Assert.Equal(new[] { "[acme tool]", "publ=acme", "name=tool" }, ini.Take(3));
-            Assert.Contains("vers=1.1", ini);
-            Assert.Equal(new[] { "[acme tool]", "[beta viewer]" }, ini.Where(l => l.StartsWith("[")));
+            // the installed beta viewer and the chosen package, in the code page the service reads
+            string[] ini = File.ReadAllLines(Path.Combine(m.Public, "ztsvc.ini"), Encoding.GetEncoding(1250));
+            Assert.Equal(new[] { "[beta viewer]", "publ=beta", "name=viewer" }, ini.Take(3));
+            Assert.Contains("publ=müller", ini);
+            Assert.Equal(new[] { "[beta viewer]", "[müller tool]" }, ini.Where(l => l.StartsWith("[")));
             Assert.Equal(new[] { "Info: ZTSvc will start ZTWin automatically if new Packages are installed." }, m.Host.Dialogs());
             Assert.False(m.Host.Running);
             Assert.Contains("SaveINI   OK ...", Log(m));

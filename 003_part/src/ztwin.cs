@@ -109,6 +109,10 @@ public class ZTWin: Form
         catch(Exception e)
         {
           String txt = e.Message;
+          MessageBox.Show(txt
+                         , "Error: ZTWin"
+                         , MessageBoxButtons.OK
+                         , MessageBoxIcon.Error); 
         }
     }
 
@@ -523,6 +527,8 @@ public class ZTWin: Form
       int max   = CDir.sarr.Count;
       int n     = 0;
 
+      node      = new TreeNode[max];
+
       for(j=0;j<max;j++)
       {
         // The host list and the status file are not device inventories, so they are kept out of
@@ -630,8 +636,8 @@ public void FindCMD()
   ZtsSync    myztsvc = new ZtsSync();
   ListViewItem list;
 
-  // atmp is reused for every row. When a path is too short to reach a level, that slot keeps its
-  // value from the previous row.
+  // atmp is made anew for every row. When a path is too short to reach a level, that slot stays
+  // empty.
   String[]   atmp = new String[5];
   String     line = "";
   String     rkey = "";
@@ -678,6 +684,7 @@ public void FindCMD()
       for(int j=0;j<CDir.sarr.Count;j++)
       {
         line        = CDir.sarr[j];
+        atmp        = new String[5];
 
         // Walks up the path from Install.cmd. The parent folder is the version, the one above it
         // the name, and the one above that the publisher. Example:
@@ -845,7 +852,7 @@ public void SaveINI()
     // The file is overwritten on every save, so it holds only the selection from this save.
     file = System.Environment.GetEnvironmentVariable("PUBLIC") + "\\ztsvc.ini";
 
-    using(StreamWriter fp = new StreamWriter(file))
+    using(StreamWriter fp = new StreamWriter(file, false, System.Text.Encoding.GetEncoding(1250)))
     {
     for(int j=0;j<mlvw.Items.Count;j++)
     {
@@ -857,11 +864,11 @@ public void SaveINI()
       icmd  = mlvw.Items[j].SubItems[3].Text;
 
       // Which rows get saved depends on the view that is showing. In the 5-column search view,
-      // images 1 and 2 are saved, i.e. available and selectable packages. In the 7-column package
+      // images 1 and 3 are saved, i.e. available and chosen packages. In the 7-column package
       // view, image 0 rows are saved only when their type says "available". Rows shown in the
       // inventory views are never written.
       if((maxc ==  5 && imgx == 1) ||
-         (maxc ==  5 && imgx == 2) ||
+         (maxc ==  5 && imgx == 3) ||
          (maxc ==  7 && imgx == 0 && mlvw.Items[j].SubItems[5].Text.Contains("available")))
       {
         fp.WriteLine("[{0} {1}]", publ, name);
@@ -930,7 +937,7 @@ public void SaveINI()
         code    = myreg.get_dval(rkey, "code");
 
         // The registry holds one current package. Its rows are matched by publisher plus name, and
-        // the window is brought to the front while an install runs.
+        // the window is kept in front while an install runs (code 1), and let go after it.
         if(publ.Length > 0 && name.Length > 0)
         {
           for(int j=0;j<maxi;j++)
@@ -941,7 +948,7 @@ public void SaveINI()
             
             {
               this.StartPosition = FormStartPosition.CenterScreen;
-              this.TopMost       = true;
+              this.TopMost       = (code == 1);
               this.Show();
 
               if(code == 0)
