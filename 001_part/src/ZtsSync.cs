@@ -489,7 +489,6 @@ public class ZtsSync
        }
        CReg.sarr.Clear();
 
-       nz=MatchedPackages.Count;
        if( bwas )
        if( mreg.get_dval(RKEY,"lock")==0)
        {

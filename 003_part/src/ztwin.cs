@@ -638,7 +638,7 @@ public void FindCMD()
 
   // atmp is made anew for every row. When a path is too short to reach a level, that slot stays
   // empty.
-  String[]   atmp = new String[5];
+  String[]   atmp;
   String     line = "";
   String     rkey = "";
   String     vers = "";
