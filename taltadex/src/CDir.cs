@@ -36,7 +36,6 @@ public class CDir
     { 
         if ( Directory.Exists(path) ) 
         { 
-            Exception er; 
             DirectoryInfo di = new DirectoryInfo(path);
             FileInfo[] fia = di.GetFiles(); 
             foreach (FileInfo fi in fia) 
@@ -56,8 +55,7 @@ public class CDir
                 } 
                 catch (Exception ex) 
                 { 
-                    er = ex;
-                    LogWriter.WriteLine("{0:u} CDir::del_sdir () ERROR FILE {1} {2}", DateTime.Now, fi.FullName, er.Message); 
+                    LogWriter.WriteLine("{0:u} CDir::del_sdir () ERROR FILE {1} {2}", DateTime.Now, fi.FullName, ex.Message); 
                     LogWriter.Flush(); 
                     return 1; 
                 } 
@@ -82,8 +80,7 @@ public class CDir
                     } 
                     catch (Exception ex) 
                     { 
-                        er = ex;
-                        LogWriter.WriteLine("{0:u} CDir::del_sdir () ERROR DELETE REPARSE POINT {1} {2}", DateTime.Now, dix.FullName, er.Message); 
+                        LogWriter.WriteLine("{0:u} CDir::del_sdir () ERROR DELETE REPARSE POINT {1} {2}", DateTime.Now, dix.FullName, ex.Message); 
                         LogWriter.Flush(); 
                         return 1; 
                     } 
@@ -96,8 +93,7 @@ public class CDir
             } 
             catch (Exception ex) 
             { 
-                er = ex;
-                LogWriter.WriteLine("{0:u} CDir::del_sdir () ERROR PATH {1} {2}", DateTime.Now, path, er.Message); 
+                LogWriter.WriteLine("{0:u} CDir::del_sdir () ERROR PATH {1} {2}", DateTime.Now, path, ex.Message); 
                 LogWriter.Flush(); 
                 return 2; 
             } 

@@ -85,7 +85,7 @@ public class CNet
     string[] ds = Environment.GetLogicalDrives(); 
         for (int i=0; i<ds.Length; i++) 
         { 
-            if (string.Compare(ndrv+@"\", ds[i].ToString(), true) == 0) 
+            if (string.Compare(ndrv+@"\", ds[i], true) == 0) 
                 return true; 
         }          
         return false; 

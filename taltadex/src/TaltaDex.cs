@@ -378,7 +378,7 @@ public class TaltaDex
                        resp = "";
                        if (pVersionInfo.FileVersion != null)
                        {
-                          resp = pVersionInfo.FileVersion.ToString();
+                          resp = pVersionInfo.FileVersion;
                           // Cuts a trailing build note together with the space before it. Example:
                           // "10.0.19041.1 (WinBuild.160101)" becomes "10.0.19041.1". A '(' at
                           // index 0 is left alone because of the > 0 test.

@@ -151,7 +151,6 @@ public class ZtsSync
      DateTime mexe;
      List<String> ainf=new List<string>();
      List<Int32>  anam=new List<Int32>();
-     String[] sdir=new String[32];
      String[] sarr=new String[32];
      String sibl="";
      String slll="";
@@ -309,12 +308,7 @@ public class ZtsSync
                         Assignments.Add(p);
                         anam.Add(i);
                         // write package keys, if vers changes set code for reinstall
-                        sdir[0]=RKEY;
-                        sdir[1]=@"\Packages\";
-                        sdir[2]=spub;
-                        sdir[3]=@"\";
-                        sdir[4]=spac;
-                        spat=sdir[0]+sdir[1]+sdir[2]+sdir[3]+sdir[4];
+                        spat=RKEY+@"\Packages\"+spub+@"\"+spac;
                         if( Verbose)
                         {
                         lp.WriteLine("  "+spat);
@@ -461,7 +455,7 @@ public class ZtsSync
               p.vers=mreg.get_sval(spat,"vers");
               p.InstallCommand=mreg.get_sval(spat,"icmd");
               p.idat=mreg.get_sval(spat,"idat");
-              p.ipos=(int)mreg.get_dval(spat,"ipos");
+              p.ipos=mreg.get_dval(spat,"ipos");
               p.code=mreg.get_dval(spat,"code");
               MatchedPackages.Add(p);
             }
@@ -472,7 +466,7 @@ public class ZtsSync
        for( i=0;i<nz;i++ )
        {
          spat=CReg.sarr[i];
-         if( (int)mreg.get_dval(spat,"ipos")==-1 )
+         if( mreg.get_dval(spat,"ipos")==-1 )
          {
             PackageInfo p=new PackageInfo();
             p.sign=spat.Substring(33);
@@ -482,7 +476,7 @@ public class ZtsSync
             p.vers=mreg.get_sval(spat,"vers");
             p.InstallCommand=mreg.get_sval(spat,"icmd");
             p.idat=mreg.get_sval(spat,"idat");
-            p.ipos=(int)mreg.get_dval(spat,"ipos");
+            p.ipos=mreg.get_dval(spat,"ipos");
             p.code=mreg.get_dval(spat,"code");
             MatchedPackages.Add(p);
          }
