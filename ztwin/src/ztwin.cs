@@ -108,8 +108,7 @@ public class ZTWin: Form
         }
         catch(Exception e)
         {
-          String txt = e.Message;
-          MessageBox.Show(txt
+          MessageBox.Show(e.Message
                          , "Error: ZTWin"
                          , MessageBoxButtons.OK
                          , MessageBoxIcon.Error); 
@@ -134,7 +133,6 @@ public class ZTWin: Form
         CReg     mreg = new CReg(0);
         CReg     wreg = new CReg(2);
         String   rkey = @"SOFTWARE\Dortavan\ZTWin";
-        Exception x;
 
         int      xs = wreg.get_dval(rkey, "xs");
         int      ys = wreg.get_dval(rkey, "ys");
@@ -167,32 +165,24 @@ public class ZTWin: Form
 
           for(int j=0;j<bmMN.Length;j++)
           {
-            bmMN[j]      = new Bitmap(16,16);
-            String rc    = "IMMN_" + j;
-            bmMN[j]      = (Bitmap)manager.GetObject(rc);
+            bmMN[j]      = (Bitmap)manager.GetObject("IMMN_" + j);
           }
 
           for(int j=0;j<bmTB.Length;j++)
           {
-            bmTB[j]      = new Bitmap(16,16);
-            String rc    = "IMTB_" + j;
-            bmTB[j]      = (Bitmap)manager.GetObject(rc);
+            bmTB[j]      = (Bitmap)manager.GetObject("IMTB_" + j);
             ilTB.Images.Add(bmTB[j]);
           }
 
           for(int j=0;j<bmTV.Length;j++)
           {
-            bmTV[j]      = new Bitmap(16,16);
-            String rc    = "IMTV_" + j;
-            bmTV[j]      = (Bitmap)manager.GetObject(rc);
+            bmTV[j]      = (Bitmap)manager.GetObject("IMTV_" + j);
             ilTV.Images.Add(bmTV[j]);
           }
 
           for(int j=0;j<bmLV.Length;j++)
           {
-            bmLV[j]      = new Bitmap(16,16);
-            String rc    = "IMLV_" + j;
-            bmLV[j]      = (Bitmap)manager.GetObject(rc);
+            bmLV[j]      = (Bitmap)manager.GetObject("IMLV_" + j);
             ilLV.Images.Add(bmLV[j]);
           }
 
@@ -203,11 +193,9 @@ public class ZTWin: Form
         }
         catch(Exception e)
         {
-          x = e;
-
           Application.Exit();
 
-          MessageBox.Show(x.Message
+          MessageBox.Show(e.Message
                          , "Exception ImageList"
                          , MessageBoxButtons.OK
                          , MessageBoxIcon.Error); 
@@ -256,8 +244,7 @@ public class ZTWin: Form
       }
       catch(Exception e)
       {
-          x = e;
-          MessageBox.Show(x.Message
+          MessageBox.Show(e.Message
                          , "Exception MenuStrip"
                          , MessageBoxButtons.OK
                          , MessageBoxIcon.Error); 
@@ -293,9 +280,7 @@ public class ZTWin: Form
         }
         catch(Exception e)
         {
-          x = e;
-
-          MessageBox.Show(x.Message
+          MessageBox.Show(e.Message
                          , "Exception ToolBar"
                          , MessageBoxButtons.OK
                          , MessageBoxIcon.Error); 
@@ -326,8 +311,7 @@ public class ZTWin: Form
       }
       catch(Exception e)
       {
-        x = e;
-        MessageBox.Show(x.Message
+        MessageBox.Show(e.Message
                        , "Exception StatusBar"
                        , MessageBoxButtons.OK
                        , MessageBoxIcon.Error); 
@@ -355,9 +339,7 @@ public class ZTWin: Form
       }
       catch(Exception e)
       {
-        x = e;
-
-        MessageBox.Show(x.Message
+        MessageBox.Show(e.Message
                        , "Exception TreeView"
                        , MessageBoxButtons.OK
                        , MessageBoxIcon.Error); 
@@ -383,8 +365,7 @@ public class ZTWin: Form
       }
       catch(Exception e)
       {
-        x = e;
-        MessageBox.Show(x.Message
+        MessageBox.Show(e.Message
                        , "Exception ListView"
                        , MessageBoxButtons.OK
                        , MessageBoxIcon.Error); 
@@ -408,7 +389,6 @@ public class ZTWin: Form
   }
   public void ReadPKG()
   {
-    CReg myreg   = new CReg(0);
     ZtsSync myztsvc = new ZtsSync();
 
     mlvw.Columns.Clear();
@@ -836,8 +816,6 @@ public void FindPKG()
 
 public void SaveINI()
 {
-  CReg       myreg = new CReg(0);
-
   try
   {
     int      imgx;
@@ -1028,8 +1006,6 @@ public void SaveINI()
                      , MessageBoxButtons.OK
                      , MessageBoxIcon.Error); 
     }
-
-    return;
   }
 
   private void Form_Size(Object sn, EventArgs ea)
@@ -1205,7 +1181,7 @@ public void SaveINI()
               mstb.Text = " Show Inventory ...";
               mstb.Update();
               System.Threading.Thread.Sleep(200);         
-              ReadDAT(@"" + temp);
+              ReadDAT(temp);
           }
 
       }
