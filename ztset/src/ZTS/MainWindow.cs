@@ -47,8 +47,8 @@ namespace ZTS
                 
                 if (trst > -1)
                 { th = trst / 100; tm = trst % 100;
-                    if (tm < 10) timr.Text = (th).ToString() + ":0" + tm.ToString();
-                    else         timr.Text = (th).ToString() + ":"  + tm.ToString();
+                    if (tm < 10) timr.Text = th.ToString() + ":0" + tm.ToString();
+                    else         timr.Text = th.ToString() + ":"  + tm.ToString();
                 }
                 else
                 { timr.Foreground = Brushes.Green;
