@@ -78,7 +78,7 @@ namespace ZTS
         /// </summary>
         public void Read_ZTasks()
         {
-            int  skay = 0;
+            int  tday = 0;
             try
             { CReg.sarr.Clear();
               mreg.enm_skey(RTSK); n = CReg.sarr.Count;  
@@ -88,7 +88,7 @@ namespace ZTS
                 skey       = RTSK + "\\" + CReg.sarr[j];                
                 timf.Text  = CReg.sarr[j];
                 tcmd.Text  = mreg.get_sval(skey, "tcmd");
-                skay       = mreg.get_dval(skey, "tday");
+                tday       = mreg.get_dval(skey, "tday");
                 timt.Text  = mreg.get_dval(skey, "trp").ToString();
                 if (mreg.get_dval(skey, "typ") == 0) csys.IsChecked = true;
                 if (mreg.get_dval(skey, "typ") == 1) cusr.IsChecked = true;
@@ -96,15 +96,15 @@ namespace ZTS
               else cusr.IsChecked = true;
                 
               tdmo.IsChecked = tdtu.IsChecked = tdwe.IsChecked = tdth.IsChecked = tdfr.IsChecked = tdsa.IsChecked = tdso.IsChecked = false;
-              if (skay > 0)
-              {     if ((skay &  1) > 0) tdmo.IsChecked = true;
-                    if ((skay &  2) > 0) tdtu.IsChecked = true;
-                    if ((skay &  4) > 0) tdwe.IsChecked = true;
-                    if ((skay &  8) > 0) tdth.IsChecked = true;
-                    if ((skay & 16) > 0) tdfr.IsChecked = true;
-                    if ((skay & 32) > 0) tdsa.IsChecked = true;
-                    if ((skay & 64) > 0) tdso.IsChecked = true;
-              }//skay
+              if (tday > 0)
+              {     if ((tday &  1) > 0) tdmo.IsChecked = true;
+                    if ((tday &  2) > 0) tdtu.IsChecked = true;
+                    if ((tday &  4) > 0) tdwe.IsChecked = true;
+                    if ((tday &  8) > 0) tdth.IsChecked = true;
+                    if ((tday & 16) > 0) tdfr.IsChecked = true;
+                    if ((tday & 32) > 0) tdsa.IsChecked = true;
+                    if ((tday & 64) > 0) tdso.IsChecked = true;
+              }//tday
             }
             catch (Exception e) { MessageBox.Show(e.Message); }
         }//Read_ZTasks
