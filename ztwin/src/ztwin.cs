@@ -375,7 +375,7 @@ public class ZTWin: Form
       // mlvw existing.
       Controls.AddRange(new Control[] {mtbr, menu, mtvw, mlvw, mstb});
 
-      this.FormClosing += new FormClosingEventHandler(Close);
+      this.FormClosing += new FormClosingEventHandler(Form_Close);
 
       this.Resize  += new EventHandler(Form_Size);
 
@@ -1246,12 +1246,12 @@ public void SaveINI()
 
   public bool IsElAd()
   {
-    WindowsPrincipal pricipal  = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+    WindowsPrincipal principal  = new WindowsPrincipal(WindowsIdentity.GetCurrent());
 
-    return pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+    return principal.IsInRole(WindowsBuiltInRole.Administrator);
   }
 
-  private void Close(Object sn, FormClosingEventArgs a)
+  private void Form_Close(Object sn, FormClosingEventArgs a)
   {
     lp.WriteLine("{0} {1} Close     OK ...", mdat.get_date(0), mdat.get_time(2));
     lp.Flush();
