@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;                            // f√ºr System.IO.StreamWriter
-using System.Management;                    // f√ºr ManagementObject, SelectQuery, ManagementObjectSearcher
+using System.IO;                            // für System.IO.StreamWriter
+using System.Management;                    // für ManagementObject, SelectQuery, ManagementObjectSearcher
 
 public class TaltaDex 
 {
@@ -919,7 +919,7 @@ public class TaltaDex
             lp.WriteLine("{0} {1} {2} sql_in () failed ...",mdat.get_date(0),mdat.get_time(2),ex.Message);  lp.Flush();
          }
     }                 
-    public static void CopyDataFiles()                         // Copy. dat to ZTS store
+    public static void CopyDataFiles()                         // Copy .dat to ZTS store
     {
         ZtsSync    czts = new ZtsSync();
         string  fon;

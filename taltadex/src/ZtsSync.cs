@@ -153,7 +153,7 @@ public class ZtsSync
      List<Int32>  anam=new List<Int32>();
      String[] sarr=new String[32];
      String sibl="";
-     String slll="";
+     String spath="";
      String spac="";
      String scfg="";
      String scmd="";
@@ -182,26 +182,26 @@ public class ZtsSync
         }
 
         // compare MSI and service times, set update flag
-        slll=NetworkDrive+@"\pkg\Dortavan\ZTSvc\ztsvc.msi";
+        spath=NetworkDrive+@"\pkg\Dortavan\ZTSvc\ztsvc.msi";
         i=-1;
-        if(File.Exists(slll) )
+        if(File.Exists(spath) )
         {
-          msid=File.GetLastWriteTimeUtc(slll);
-          slll=AppDomain.CurrentDomain.BaseDirectory+"ztsvc.exe";
-          mexe=File.GetLastWriteTimeUtc(slll);
+          msid=File.GetLastWriteTimeUtc(spath);
+          spath=AppDomain.CurrentDomain.BaseDirectory+"ztsvc.exe";
+          mexe=File.GetLastWriteTimeUtc(spath);
           if( DateTime.Compare(msid,mexe)>0 )
             i=1;
           else
             i=0;
           if( bwas )
           {
-            slll=RKEY+@"\Update";
+            spath=RKEY+@"\Update";
             if( i==1 )
-              mreg.set_dval(slll,"bupd",1);
+              mreg.set_dval(spath,"bupd",1);
             else
-              mreg.set_dval(slll,"bupd",0);
-            mreg.set_sval(slll,"TimeMSI",msid.ToString());
-            mreg.set_sval(slll,"TimeSVC",mexe.ToString());
+              mreg.set_dval(spath,"bupd",0);
+            mreg.set_sval(spath,"TimeMSI",msid.ToString());
+            mreg.set_sval(spath,"TimeSVC",mexe.ToString());
           }
         }
 
@@ -215,10 +215,10 @@ public class ZtsSync
         get_mcol(lp);
 
         // Assignment.ini
-        slll=NetworkDrive+@"\cfg\Assignment.ini";
-        if(File.Exists(slll) )
+        spath=NetworkDrive+@"\cfg\Assignment.ini";
+        if(File.Exists(spath) )
         {
-         using(StreamReader sr=new StreamReader(slll))
+         using(StreamReader sr=new StreamReader(spath))
                {
                while( (sibl=sr.ReadLine())!=null)
                {
@@ -275,11 +275,11 @@ public class ZtsSync
         nz=0;
         for( i=0;i<PackageNames.Count;i++ )
         {
-          slll=NetworkDrive+@"\cfg\def\"+PackageNames[i]+".ini";
+          spath=NetworkDrive+@"\cfg\def\"+PackageNames[i]+".ini";
           // keys: publ, name, icmd, vers (package specific options)
-          if(File.Exists(slll) )
+          if(File.Exists(spath) )
           {
-           using(StreamReader sr=new StreamReader(slll))
+           using(StreamReader sr=new StreamReader(spath))
            {
                while( (sibl=sr.ReadLine())!=null)
                {
@@ -340,8 +340,8 @@ public class ZtsSync
         }
 
         // write HTM end
-        slll=PUBL+@"\ztsvc.htm";
-        using (StreamWriter lx=new StreamWriter(slll))
+        spath=PUBL+@"\ztsvc.htm";
+        using (StreamWriter lx=new StreamWriter(spath))
         {
           HtmlWriter sHTM=new HtmlWriter();
           sHTM.Writer=lx;
@@ -375,10 +375,10 @@ public class ZtsSync
          icol.Clear();
 
         // ztsvc.ini for the service
-        slll=PUBL+@"\ztsvc.ini";
-        if(File.Exists(slll) )
+        spath=PUBL+@"\ztsvc.ini";
+        if(File.Exists(spath) )
         {
-         using(StreamReader sr=new StreamReader(slll,System.Text.Encoding.GetEncoding(1250)))
+         using(StreamReader sr=new StreamReader(spath,System.Text.Encoding.GetEncoding(1250)))
          {
          while( (sibl=sr.ReadLine())!=null)
          {
@@ -387,7 +387,7 @@ public class ZtsSync
          }
         }
        
-        using (StreamWriter lx=new StreamWriter(slll,false,System.Text.Encoding.GetEncoding(1250)))
+        using (StreamWriter lx=new StreamWriter(spath,false,System.Text.Encoding.GetEncoding(1250)))
         {
                for( nz=0;nz<ainf.Count;nz++ )
                   lx.WriteLine(ainf[nz]);
