@@ -327,8 +327,8 @@ public class ZTWin: Form
         mtvw.SelectedImageIndex = 2;
 
         mtvw.Nodes.Add(ntop);
-        mtvw.Nodes[0].Nodes.Add(npkg);
-        mtvw.Nodes[0].Nodes.Add(ninv);
+        ntop.Nodes.Add(npkg);
+        ntop.Nodes.Add(ninv);
 
         FindDAT();
 
@@ -516,7 +516,7 @@ public class ZTWin: Form
         if(!CDir.sarr[j].Contains("ZTHosts.dat") && !CDir.sarr[j].Contains("ZStatus.dat"))
         {
           node[n] = new TreeNode(CDir.sarr[j].Substring(2));
-          mtvw.Nodes[0].Nodes[1].Nodes.Add(node[n]);
+          ninv.Nodes.Add(node[n]);
 
           n++;
         }
