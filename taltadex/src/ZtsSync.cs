@@ -448,7 +448,7 @@ public class ZtsSync
             if( mreg.get_dval(spat,"ipos")==j )
             {
               PackageInfo p=new PackageInfo();
-              p.sign=spat.Substring(33);
+              p.sign=spat.Substring(skey.Length+1);
               sarr=p.sign.Split('\\');
               p.publ=sarr[0];
               p.name=sarr[1];
@@ -469,7 +469,7 @@ public class ZtsSync
          if( mreg.get_dval(spat,"ipos")==-1 )
          {
             PackageInfo p=new PackageInfo();
-            p.sign=spat.Substring(33);
+            p.sign=spat.Substring(skey.Length+1);
             sarr=p.sign.Split('\\');
             p.publ=sarr[0];
             p.name=sarr[1];
