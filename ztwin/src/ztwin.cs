@@ -405,7 +405,6 @@ public class ZTWin: Form
     mlvw.Columns.Add("Code"          , 0, HorizontalAlignment.Right);
 
     String[]     item = new String[7];
-    String[]     cmds = new String[2];
     ListViewItem list;
 
     try
